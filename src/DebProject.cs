@@ -406,7 +406,9 @@ namespace WinMakeDeb
             try
             {
                 var content = System.IO.File.ReadAllText(filePath);
-                return JsonConvert.DeserializeObject<DebProject>(content);
+                var project = JsonConvert.DeserializeObject<DebProject>(content);
+                project.IsChanged = false;
+                return project;
             }
             catch
             {
