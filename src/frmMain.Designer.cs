@@ -48,7 +48,12 @@ namespace WinMakeDeb
             this.btnAddFolder = new Button { Text = "加入資料夾", Location = new Point(745, 435), Width = 95 };
             this.btnModify = new Button { Text = "修改", Location = new Point(640, 466), Width = 95 };
             this.btnRemove = new Button { Text = "移除", Location = new Point(745, 466), Width = 95 };
-            this.txtLog = new TextBox { Location = new Point(12, 565), Size = new Size(928, 125), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both };
+            this.txtHost = new TextBox { Location = new Point(50, 565), Width = 150 };
+            this.txtPort = new TextBox { Location = new Point(260, 565), Width = 50 };
+            this.txtUser = new TextBox { Location = new Point(360, 565), Width = 120 };
+            this.txtPassword = new TextBox { Location = new Point(530, 565), Width = 120, PasswordChar = '*' };
+            this.btnInstall = new Button { Text = "遠端安裝", Location = new Point(660, 563), Width = 95 };
+            this.txtLog = new TextBox { Location = new Point(12, 595), Size = new Size(928, 125), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both };
             this.SuspendLayout();
             // 
             // 事件
@@ -61,6 +66,7 @@ namespace WinMakeDeb
             this.btnAddFolder.Click += new System.EventHandler(this.btnAddFolder_Click);
             this.btnModify.Click += new System.EventHandler(this.btnModify_Click);
             this.btnRemove.Click += new System.EventHandler(this.btnRemove_Click);
+            this.btnInstall.Click += new System.EventHandler(this.btnInstall_Click);
             this.lstItems.SelectedIndexChanged += new System.EventHandler(this.lstItems_SelectedIndexChanged);
             this.chkService.CheckedChanged += new System.EventHandler(this.Field_Changed);
             foreach (var textBox in new[] { this.txtPackageName, this.txtVersion, this.txtMaintainer, this.txtArchitecture, this.txtDescription, this.txtDepends,
@@ -71,7 +77,7 @@ namespace WinMakeDeb
             // 
             // frmMain
             // 
-            this.ClientSize = new System.Drawing.Size(954, 700);
+            this.ClientSize = new System.Drawing.Size(954, 730);
             this.Controls.AddRange(new Control[] {
                 this.btnNew, this.btnOpen, this.btnSave, this.btnBuild,
                 new Label { Text = "產品名稱", Location = new Point(12, 53), AutoSize = true }, this.txtPackageName,
@@ -93,6 +99,11 @@ namespace WinMakeDeb
                 new Label { Text = "安裝路徑", Location = new Point(640, 378), AutoSize = true }, this.txtInstallPath,
                 new Label { Text = "權限", Location = new Point(640, 407), AutoSize = true }, this.txtPermission,
                 this.btnAddFile, this.btnAddFolder, this.btnModify, this.btnRemove,
+                new Label { Text = "主機", Location = new Point(12, 568), AutoSize = true }, this.txtHost,
+                new Label { Text = "連接埠", Location = new Point(210, 568), AutoSize = true }, this.txtPort,
+                new Label { Text = "帳號", Location = new Point(320, 568), AutoSize = true }, this.txtUser,
+                new Label { Text = "密碼", Location = new Point(490, 568), AutoSize = true }, this.txtPassword,
+                this.btnInstall,
                 this.txtLog });
             this.Name = "frmMain";
             this.Text = "WinMakeDeb";
@@ -127,6 +138,11 @@ namespace WinMakeDeb
         private Button btnAddFolder;
         private Button btnModify;
         internal Button btnRemove;
+        internal TextBox txtHost;
+        internal TextBox txtPort;
+        internal TextBox txtUser;
+        internal TextBox txtPassword;
+        internal Button btnInstall;
         internal TextBox txtLog;
     }
 }

@@ -1,5 +1,9 @@
 using System;
+using System.IO;
+using System.Threading;
 using System.Windows.Forms;
+using Renci.SshNet;
+using WinMakeDeb.Properties;
 
 namespace WinMakeDeb
 {
@@ -20,10 +24,27 @@ namespace WinMakeDeb
         /// </summary>
         private bool m_Loading;
 
+        /// <summary>
+        /// 最後建立的 .deb 檔路徑
+        /// </summary>
+        private string m_DebPath;
+
+        /// <summary>
+        /// 保存密碼的加密 Key
+        /// </summary>
+        private const string CryptoKey = "WinMakeDeb";
+
         public frmMain()
         {
             InitializeComponent();
             ShowProject(new DebProject(), null);
+            txtHost.Text = Settings.Default.Host;
+            txtPort.Text = Settings.Default.Port;
+            txtUser.Text = Settings.Default.User;
+            if (Settings.Default.Password != "")
+            {
+                txtPassword.Text = AesCrypto.aesDecryptBase64(Settings.Default.Password, CryptoKey);
+            }
         }
 
         /// <summary>
@@ -171,6 +192,10 @@ namespace WinMakeDeb
                 isOK = false;
             }
             AppendLog(isOK ? $"建立 '{output}' 成功" : "建立 .deb 失敗");
+            if (isOK)
+            {
+                m_DebPath = output;
+            }
             return isOK;
         }
 
@@ -282,6 +307,76 @@ namespace WinMakeDeb
             {
                 txtInstallPath.Text = lstItems.SelectedItems[0].SubItems[2].Text;
                 txtPermission.Text = lstItems.SelectedItems[0].SubItems[3].Text;
+            }
+        }
+
+        /// <summary>
+        /// 上傳最後建立的 .deb 到遠端主機，在終端機視窗執行 sudo dpkg -i
+        /// </summary>
+        private void btnInstall_Click(object sender, EventArgs e)
+        {
+            if (m_DebPath == null)
+            {
+                MessageBox.Show(this, "尚未建立 .deb", this.Text);
+                return;
+            }
+            Settings.Default.Host = txtHost.Text;
+            Settings.Default.Port = txtPort.Text;
+            Settings.Default.User = txtUser.Text;
+            Settings.Default.Password = AesCrypto.aesEncryptBase64(txtPassword.Text, CryptoKey);
+            Settings.Default.Save();
+
+            int port;
+            if (!int.TryParse(txtPort.Text, out port))
+            {
+                port = 22;
+            }
+            var password = txtPassword.Text;
+            var remotePath = "/tmp/" + Path.GetFileName(m_DebPath);
+            try
+            {
+                using (var sftp = new SftpClient(txtHost.Text, port, txtUser.Text, password))
+                using (var file = File.OpenRead(m_DebPath))
+                {
+                    sftp.Connect();
+                    sftp.UploadFile(file, remotePath, true);
+                }
+                using (var ssh = new SshClient(txtHost.Text, port, txtUser.Text, password))
+                {
+                    ssh.Connect();
+                    using (var shell = ssh.CreateShellStream("dumb", 80, 24, 800, 600, 4096))
+                    using (var terminal = new frmTerminal { SSHStream = shell })
+                    {
+                        terminal.Shown += (s, ev) => new Thread(() => RunInstall(terminal, remotePath, password)).Start();
+                        terminal.ShowDialog(this);
+                        AppendLog(terminal.Result);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AppendLog("遠端安裝失敗: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 背景執行: 等提示字元，執行 sudo dpkg -i 並回答 sudo 的密碼，完成後關閉終端機視窗
+        /// </summary>
+        private static void RunInstall(frmTerminal terminal, string remotePath, string password)
+        {
+            try
+            {
+                terminal.WaitString("$", 10);
+                terminal.SendCommand("sudo dpkg -i " + remotePath);
+                if (terminal.WaitString("password", 10))
+                {
+                    terminal.SSHStream.WriteLine(password);
+                }
+                terminal.WaitString("$", 120);
+            }
+            finally
+            {
+                terminal.Invoke(new Action(terminal.Close));
             }
         }
 
