@@ -555,19 +555,19 @@ namespace WinMakeDeb
                 {
                     case "dir":
                         sbPreinst.Append($@"
-                        mkdir -p {item.InstallPath}/{Path.GetFileName(item.SourcePath)}
+                        mkdir -p {ShellQuote(item.InstallPath + "/" + Path.GetFileName(item.SourcePath))}
                         ".Trim() + "\n");
                         foreach (var info in GetDirectories(item.SourcePath, null))
                         {
                             sbPreinst.Append($@"
-                            mkdir -p {item.InstallPath}/{Path.GetFileName(item.SourcePath)}{info.Substring(item.SourcePath.Length).Replace("\\", "/")}
+                            mkdir -p {ShellQuote(item.InstallPath + "/" + Path.GetFileName(item.SourcePath) + info.Substring(item.SourcePath.Length).Replace("\\", "/"))}
                             ".Trim() + "\n");
                         }
                         break;
                     case "file":
                         // 本來要檢查方式一個檔案在某個資料夾，但是檔案權限範圍更改空間上的限制
                         sbPreinst.Append($@"
-                        mkdir -p {item.InstallPath}
+                        mkdir -p {ShellQuote(item.InstallPath)}
                         ".Trim() + "\n");
                         break;
                 }
@@ -648,7 +648,7 @@ ExecStop={this.Service.ExecStop}
 [Install]
 WantedBy=multi-user.target
                 ".Trim().Replace("\r\n", "\n") + "\n");
-                lstItems.Add(pathService, Convert.ToInt32("110110110", 2)); // 666
+                lstItems.Add(pathService, Convert.ToInt32("110100100", 2)); // 644
 
                 // 前置安裝程式追加
                 if (!string.IsNullOrEmpty(this.PreInst))
@@ -743,10 +743,10 @@ echo 'done'
             actionNotify("壓縮 control.tar.xz");
             new TarXzMaker(Path.Combine(packagePath, "control.tar.xz"))
                 .AddFile(Path.Combine(packagePath, "control"), Convert.ToInt32("110110110", 2)) // 666
-                .AddFile(Path.Combine(packagePath, "preinst"), Convert.ToInt32("111110110", 2)) // 776
-                .AddFile(Path.Combine(packagePath, "postinst"), Convert.ToInt32("111110110", 2)) // 776
-                .AddFile(Path.Combine(packagePath, "prerm"), Convert.ToInt32("111110110", 2)) // 776
-                .AddFile(Path.Combine(packagePath, "postrm"), Convert.ToInt32("111110110", 2)) // 776
+                .AddFile(Path.Combine(packagePath, "preinst"), Convert.ToInt32("111101101", 2)) // 755
+                .AddFile(Path.Combine(packagePath, "postinst"), Convert.ToInt32("111101101", 2)) // 755
+                .AddFile(Path.Combine(packagePath, "prerm"), Convert.ToInt32("111101101", 2)) // 755
+                .AddFile(Path.Combine(packagePath, "postrm"), Convert.ToInt32("111101101", 2)) // 755
                 .Build(packagePath);
 
             // 資料部分壓縮成 tar.xz
@@ -777,11 +777,13 @@ echo 'done'
                 Arguments = $"r {this.PackageName.ToLower()}.deb debian-binary control.tar.xz data.tar.xz"
             });
             process.WaitForExit();
+            var exitCode = process.ExitCode;
+            process.Dispose();
 
             // 複製到目的位置
             string debPath = Path.Combine(packagePath, this.PackageName.ToLower() + ".deb");
             bool isOK = false;
-            if (System.IO.File.Exists(debPath)) {
+            if (exitCode == 0 && System.IO.File.Exists(debPath)) {
                 System.IO.File.Copy(debPath, output, true);
                 isOK = true;
             }
@@ -812,6 +814,15 @@ echo 'done'
                 GetDirectories(info, lstDir);
             }
             return lstDir;
+        }
+
+        /// <summary>
+        /// 路徑加上單引號，給 shell script 使用
+        /// </summary>
+        /// <param name="path"></param>
+        private static string ShellQuote(string path)
+        {
+            return "'" + path.Replace("'", @"'\''") + "'";
         }
 
         private int PermissionBinToInt(string permission)

@@ -26,7 +26,7 @@ namespace WinMakeDeb.Tests
         {
             var file = Path.Combine(folder, "hello.sh");
             File.WriteAllText(file, "#!/bin/sh\necho hello\n");
-            var data = Path.Combine(folder, "data");
+            var data = Path.Combine(folder, "my data");
             Directory.CreateDirectory(Path.Combine(data, "sub"));
             File.WriteAllText(Path.Combine(data, "a.txt"), "a");
             File.WriteAllText(Path.Combine(data, "sub", "b.txt"), "b");
@@ -68,13 +68,15 @@ namespace WinMakeDeb.Tests
             Assert.Contains("Depends: bash", control);
             var contents = Run("dpkg-deb", $"-c {deb}");
             Assert.Matches(@"-rwxr-xr-x .* opt/wmdtest/bin/hello.sh", contents);
-            Assert.Matches(@"-rw-r--r-- .* opt/wmdtest/data/a.txt", contents);
-            Assert.Matches(@"-rw-r--r-- .* opt/wmdtest/data/sub/b.txt", contents);
-            Assert.Matches(@"-rw-rw-rw- .* etc/systemd/system/wmdtest.service", contents);
+            Assert.Matches(@"-rw-r--r-- .* opt/wmdtest/my data/a.txt", contents);
+            Assert.Matches(@"-rw-r--r-- .* opt/wmdtest/my data/sub/b.txt", contents);
+            Assert.Matches(@"-rw-r--r-- .* etc/systemd/system/wmdtest.service", contents);
             Assert.Contains("ExecStart=/opt/wmdtest/bin/hello.sh", Run("dpkg-deb", $"--fsys-tarfile {deb}"));
             var preinst = Run("dpkg-deb", $"-I {deb} preinst");
-            Assert.Contains("mkdir -p /opt/wmdtest/bin\n", preinst);
-            Assert.Contains("mkdir -p /opt/wmdtest/data/sub\n", preinst);
+            Assert.Contains("mkdir -p '/opt/wmdtest/bin'\n", preinst);
+            Assert.Contains("mkdir -p '/opt/wmdtest/my data/sub'\n", preinst);
+            Assert.Matches(@"-rwxr-xr-x .* preinst\n-rwxr-xr-x .* postinst\n-rwxr-xr-x .* prerm\n",
+                Run("sh", $"-c \"dpkg-deb --ctrl-tarfile {deb} | tar tv\""));
             Assert.Contains("postinst", Run("dpkg-deb", $"-I {deb}"));
             Assert.DoesNotContain("postrm", Run("dpkg-deb", $"-I {deb}"));
         }
@@ -116,7 +118,7 @@ namespace WinMakeDeb.Tests
                 new[] { loaded.Service.Description, loaded.Service.WorkingDirectory, loaded.Service.ExecStart, loaded.Service.ExecStop });
             var items = "";
             loaded.Range((key, type, source, install, permission) => items += $"{key} {type} {Path.GetFileName(source)} {install} {permission};");
-            Assert.Equal("1 file hello.sh /opt/wmdtest/bin -rwxr-xr-x;2 dir data /opt/wmdtest rw-r--r--;", items);
+            Assert.Equal("1 file hello.sh /opt/wmdtest/bin -rwxr-xr-x;2 dir my data /opt/wmdtest rw-r--r--;", items);
 
             Assert.Null(DebProject.LoadProject(Path.Combine(m_Folder, "none.json")));
             File.WriteAllText(path, "{ \"Package\": ");
