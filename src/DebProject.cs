@@ -427,8 +427,7 @@ namespace WinMakeDeb
             }
             catch {
             }
-            var serializer = JsonConvert.SerializeObject(this, Newtonsoft.Json.Formatting.Indented);
-            System.IO.File.WriteAllText(filePath, serializer);
+            System.IO.File.WriteAllText(filePath, JsonConvert.SerializeObject(this, Newtonsoft.Json.Formatting.Indented));
             IsChanged = false;
         }
 
