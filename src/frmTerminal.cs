@@ -90,9 +90,9 @@ namespace WinMakeDeb
             while (System.DateTime.Now.Subtract(begin).TotalSeconds < timeoutSeconds)
             {
                 byte[] buffer = new byte[initBufferSize];
-                int recevieBytes = this.m_SSHStream.Read(buffer, 0, initBufferSize);
-                string message = Encoding.UTF8.GetString(buffer, 0, recevieBytes);
-                this.AppendLine(message ?? "");
+                int receivedBytes = this.m_SSHStream.Read(buffer, 0, initBufferSize);
+                string message = Encoding.UTF8.GetString(buffer, 0, receivedBytes);
+                this.AppendLine(message);
                 if (message.Contains(expected)) return true;
                 Thread.Sleep(1);
             }
