@@ -38,14 +38,14 @@ namespace WinMakeDeb
                 aesProvider.IV = IV;
 
                 // 加密文字轉換UTF8格式的位元數組
-                byte[] bKey = System.Text.Encoding.UTF8.GetBytes(SourceStr);
+                byte[] bSource = System.Text.Encoding.UTF8.GetBytes(SourceStr);
 
                 // AES加密轉換，轉成Base64格式
                 using (MemoryStream ms = new MemoryStream())
                 {
                     using (CryptoStream cs = new CryptoStream(ms, aesProvider.CreateEncryptor(), CryptoStreamMode.Write))
                     {
-                        cs.Write(bKey, 0, bKey.Length);
+                        cs.Write(bSource, 0, bSource.Length);
                         cs.FlushFinalBlock();
                         encryptStr = Convert.ToBase64String(ms.ToArray());
                     }
@@ -86,14 +86,14 @@ namespace WinMakeDeb
                 aesProvider.IV = IV;
 
                 // 解密文字轉換UTF8格式的位元數組
-                byte[] bKey = Convert.FromBase64String(SourceStr);
+                byte[] bSource = Convert.FromBase64String(SourceStr);
 
                 // AES解密轉換，轉成Base64格式
                 using (MemoryStream ms = new MemoryStream())
                 {
                     using (CryptoStream cs = new CryptoStream(ms, aesProvider.CreateDecryptor(), CryptoStreamMode.Write))
                     {
-                        cs.Write(bKey, 0, bKey.Length);
+                        cs.Write(bSource, 0, bSource.Length);
                         cs.FlushFinalBlock();
                         decryptStr = Encoding.UTF8.GetString(ms.ToArray());
                     }
