@@ -49,9 +49,9 @@ namespace WinMakeDeb
             // flushed before the file closes.
             using (FileStream fs = System.IO.File.Create(this.CompressFilePath))
             using (XZStream xz = new XZStream(fs, new XZCompressOptions()))
-            using (var arcTarStream = TarArchive.CreateOutputTarArchive(xz))
+            using (var tarArchive = TarArchive.CreateOutputTarArchive(xz))
             {
-                arcTarStream.RootPath = maskpath;
+                tarArchive.RootPath = maskpath;
                 foreach (var item in m_FilePaths)
                 {
                     TarEntry tarEntry = TarEntry.CreateEntryFromFile(item.Key);
@@ -60,11 +60,11 @@ namespace WinMakeDeb
                     // as decimal 493.
                     tarEntry.TarHeader.Mode = item.Value;
                     // This is non-recursive, because folders are walked by AddDirectoryToArchive.
-                    arcTarStream.WriteEntry(tarEntry, false);
+                    tarArchive.WriteEntry(tarEntry, false);
                 }
                 foreach (var item in m_FolderPaths)
                 {
-                    this.AddDirectoryToArchive(arcTarStream, item.Key, maskpath, item.Value);
+                    this.AddDirectoryToArchive(tarArchive, item.Key, maskpath, item.Value);
                 }
             }
         }
